@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using MySqlConnector;
+
+namespace Server
+{
+    /// <summary>
+    /// The test results database. Database.config beside the assembly holds the connection
+    /// string; Database_initial_catalog picks the database. The session runs with
+    /// sql_mode='MSSQL' so that bracketed names are read as names.
+    /// </summary>
+    public class DatabaseAPI
+    {
+        public string Database_initial_catalog;
+
+        MySqlConnection Connect()
+        {
+            MySqlConnectionStringBuilder connection_string = new MySqlConnectionStringBuilder(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database.config")).Trim());
+            connection_string.Database = Database_initial_catalog;
+            MySqlConnection connection = new MySqlConnection(connection_string.ConnectionString);
+            connection.Open();
+            new MySqlCommand("SET SESSION sql_mode = 'MSSQL'", connection).ExecuteNonQuery();
+            return connection;
+        }
+        /// <summary>
+        /// Inserts one row, each value as a parameter, and returns the new row's id.
+        /// </summary>
+        long Insert(string table, string[] columns, string[] values)
+        {
+            using (MySqlConnection connection = Connect())
+            {
+                MySqlCommand command = new MySqlCommand("INSERT INTO " + table + " (" + string.Join(", ", columns) + ") VALUES (" + string.Join(", ", columns.Select((column, i) => "@p" + i)) + ")", connection);
+                for (int i = 0; i < values.Length; i++)
+                    command.Parameters.AddWithValue("@p" + i, values[i]);
+                command.ExecuteNonQuery();
+                return command.LastInsertedId;
+            }
+        }
+        public bool Add_row(string table, string[] columns, string[] values, bool return_new_id)
+        {
+            try
+            {
+                Insert(table, columns, values);
+                return true;
+            }
+            catch (Exception e)
+            {
+                Manager.Catch_exception(e, "Add_row");
+                return false;
+            }
+        }
+        /// <summary>
+        /// One row with ErrorCount, ErrorMessages and each named output; with return_new_id the
+        /// outputs hold the new row's id. An insert failure is reported in ErrorCount and
+        /// ErrorMessages instead of thrown.
+        /// </summary>
+        public DataTable Add_row_with_result(string table, string[] columns, string[] values, bool return_new_id, Dictionary<string, string> outputs)
+        {
+            DataTable result = new DataTable();
+            result.Columns.Add("ErrorCount", typeof(int));
+            result.Columns.Add("ErrorMessages", typeof(string));
+            foreach (var output in outputs)
+                result.Columns.Add(output.Key, output.Value == "int" ? typeof(int) : typeof(string));
+            DataRow row = result.Rows.Add(0, "");
+            try
+            {
+                long new_id = Insert(table, columns, values);
+                if (return_new_id)
+                    foreach (var output in outputs)
+                        row[output.Key] = new_id;
+            }
+            catch (Exception e)
+            {
+                row["ErrorCount"] = 1;
+                row["ErrorMessages"] = e.Message;
+            }
+            return result;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Server
+{
+    public class TestDeviceType
+    {
+        public DeviceType Device_type;
+    }
+}

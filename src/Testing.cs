@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using Server.Events;
+using static Server.GlobalVariables;
+
+namespace Server
+{
+    /// <summary>
+    /// Runs diagnostic tests: each command calls the Manager method it names, and its result
+    /// decides whether it passes.
+    /// </summary>
+    public static class Testing
+    {
+        const int BIT_RESULT_WAIT_TIME = 10000;
+
+        public static bool Test_canceled;
+        public static bool Bit_test_pass;
+
+        static TestType last_test;
+        static bool waiting_for_user;
+        static List<string> bit_output_values = new List<string>();
+
+        /// <summary>
+        /// Runs the commands of the test from start_command (an index in Test_commands), or only
+        /// that one with single_test, off the caller's thread.
+        /// </summary>
+        public static Task<TestState> Start_test(int test_id, int? start_command, bool single_test)
+        {
+            return Task.Run(() =>
+            {
+                Test_canceled = false;
+                last_test = Tests_type_table.Find((t) => t.Test_id == test_id);
+                if (last_test == null)
+                    return TestState.Test_not_found;
+
+                List<TestCommand> commands = last_test.Test_commands;
+                foreach (var command in commands)
+                {
+                    command.Command_performed = false;
+                    command.Test_Results = new List<TestResult>();
+                }
+                bool pass = true;
+                foreach (var command in commands.Skip(start_command ?? 0).Take(single_test ? 1 : commands.Count))
+                {
+                    if (Test_canceled)
+                        break;
+                    pass &= Run_command(command);
+                    // A message to the operator holds the test until the answer comes.
+                    Wait_until(() => !waiting_for_user || Test_canceled, Timeout.Infinite);
+                }
+                if (Test_canceled)
+                    return TestState.Canceled;
+                return pass ? TestState.Finish_Success : TestState.Finish_Fail;
+            });
+        }
+        /// <summary>
+        /// A bool passes when true, a number when it is within the command's limits, and Bit_send
+        /// when the BIT result passes; the BIT outputs become the command's results.
+        /// </summary>
+        static bool Run_command(TestCommand command)
+        {
+            try
+            {
+                MethodInfo method = typeof(Manager).GetMethod(command.Method);
+                ParameterInfo[] parameters = method.GetParameters();
+                List<object> arguments = new List<object>(command.Arguments);
+                if (parameters[0].ParameterType == typeof(TestDeviceType))
+                    arguments.Insert(0, command.Device);
+                object[] call_arguments = parameters.Select((parameter, i) => i >= arguments.Count ? parameter.DefaultValue
+                                                            : arguments[i] is IConvertible ? Convert.ChangeType(arguments[i], parameter.ParameterType) : arguments[i]).ToArray();
+
+                bool is_bit = command.Method == "Bit_send";
+                if (is_bit)
+                {
+                    bit_output_values = new List<string>();
+                    Wait_for_bit_result = true;
+                }
+                object result = method.Invoke(null, call_arguments);
+                command.Command_performed = true;
+
+                if (is_bit)
+                {
+                    Wait_until(() => !Wait_for_bit_result || Test_canceled, BIT_RESULT_WAIT_TIME);
+                    command.Test_Results = bit_output_values.Select((value, i) => new TestResult { ID = i, Result_values = value }).ToList();
+                    return Bit_test_pass;
+                }
+                if (result != null)
+                    command.Test_Results.Add(new TestResult { ID = 0, Result_values = result });
+                if (result is long value)
+                    return (command.Min_limit == null || value >= command.Min_limit) && (command.Max_limit == null || value <= command.Max_limit);
+                return !(result is bool passed) || passed;
+            }
+            catch (Exception e)
+            {
+                Manager.Catch_exception(e, "Testing.Run_command " + command.Method);
+                return false;
+            }
+        }
+        static bool Wait_until(Func<bool> condition, int timeout)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (timeout != Timeout.Infinite && watch.ElapsedMilliseconds > timeout)
+                    return false;
+                Thread.Sleep(10);
+            }
+            return true;
+        }
+        public static TestType Get_test_result()
+        {
+            return last_test;
+        }
+
+        /// <summary>
+        /// Publishes the message and completes when the operator answers or the test is canceled.
+        /// </summary>
+        public static Task Send_test_message_event(string message, string image_path, DialogsUserButton ok_button_text, DialogsUserButton cancel_button_text)
+        {
+            waiting_for_user = true;
+            Manager.Publish(new TestMessageEvent(message, image_path, ok_button_text, cancel_button_text));
+            return Task.Run(() => Wait_until(() => !waiting_for_user || Test_canceled, Timeout.Infinite));
+        }
+        public static void User_response_ready(DialogsUserButton user_selected_button)
+        {
+            if (user_selected_button == DialogsUserButton.Cancel)
+                Test_canceled = true;
+            waiting_for_user = false;
+        }
+
+        public static void Bit_result_handler(int bit_test_id, List<string> output_names, List<string> output_values, long bit_errors, long bit_warnings, bool smart_test, string test_name, List<string> input_values, List<string> input_names)
+        {
+            GlobalVariables.Bit_errors_messages.AddRange(Manager.Get_bit_error_messages(bit_test_id, Robot_info.Robot_type, bit_errors));
+            for (int i = 0; i < 32; i++)
+                if ((bit_errors & (1L << i)) != 0)
+                    Bit_test_errors_bit.Add(i);
+            Bit_test_pass = bit_errors == 0;
+            bit_output_values = output_values;
+            Manager.Publish(new BitResultEvent(bit_test_id, bit_errors, bit_warnings, GlobalVariables.Bit_errors_messages, output_names, output_values));
+            Wait_for_bit_result = false;
+        }
+        /// <summary>
+        /// The pass value that the robot reported, or no errors when it reported none.
+        /// </summary>
+        public static void Diagnostic_bit_result_handler(long bit_errors, long bit_warnings, bool smart_test, bool? pass)
+        {
+            Bit_test_pass = pass ?? bit_errors == 0;
+        }
+    }
+}
