@@ -7,9 +7,8 @@ using static Server.GlobalVariables;
 namespace Server
 {
     /// <summary>
-    /// The serial link to a robot. The connection thread reads what arrived while
-    /// Robot_connection_thread_pause_event is set, cuts it into frames and hands each frame whose
-    /// checksum is right to the robot API.
+    /// The serial link to a robot. While Robot_connection_thread_pause_event is set, the connection
+    /// thread hands each frame that arrives with a right checksum to the robot API.
     /// </summary>
     public class CommunicationDevice
     {
@@ -31,20 +30,13 @@ namespace Server
             Update_port_name(port_name);
             serial_port.BaudRate = 115200;
         }
-        /// <summary>
-        /// An open port is closed first: the name of an open port cannot change.
-        /// </summary>
         public void Update_port_name(string port_name)
         {
             if (serial_port.IsOpen)
                 Close("Update_port_name");
             serial_port.PortName = port_name;
         }
-        /// <summary>
-        /// Throws when the port cannot be opened. Once it is open the robot is asked for its
-        /// configuration, which fills Robot_info when it comes within
-        /// Robot_get_configuration_wait_time ms.
-        /// </summary>
+        // Throws when the port cannot be opened; then the robot's configuration fills Robot_info.
         public void Open()
         {
             serial_port.Open();
@@ -103,9 +95,6 @@ namespace Server
                 }
             }
         }
-        /// <summary>
-        /// Bytes before a 0xAA and frames with a wrong checksum are dropped.
-        /// </summary>
         void Cut_frames()
         {
             while (received.Count > 1)

@@ -8,9 +8,8 @@ using MySqlConnector;
 namespace Server
 {
     /// <summary>
-    /// The test results database. Database.config beside the assembly holds the connection
-    /// string; Database_initial_catalog picks the database. The session runs with
-    /// sql_mode='MSSQL' so that bracketed names are read as names.
+    /// Database.config beside the assembly holds the connection string. sql_mode='MSSQL' reads
+    /// bracketed names.
     /// </summary>
     public class DatabaseAPI
     {
@@ -25,9 +24,6 @@ namespace Server
             new MySqlCommand("SET SESSION sql_mode = 'MSSQL'", connection).ExecuteNonQuery();
             return connection;
         }
-        /// <summary>
-        /// Inserts one row, each value as a parameter, and returns the new row's id.
-        /// </summary>
         long Insert(string table, string[] columns, string[] values)
         {
             using (MySqlConnection connection = Connect())
@@ -53,9 +49,8 @@ namespace Server
             }
         }
         /// <summary>
-        /// One row with ErrorCount, ErrorMessages and each named output; with return_new_id the
-        /// outputs hold the new row's id. An insert failure is reported in ErrorCount and
-        /// ErrorMessages instead of thrown.
+        /// ErrorCount, ErrorMessages (an insert failure) and each output, with return_new_id the
+        /// new row's id.
         /// </summary>
         public DataTable Add_row_with_result(string table, string[] columns, string[] values, bool return_new_id, Dictionary<string, string> outputs)
         {

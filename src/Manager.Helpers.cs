@@ -8,9 +8,7 @@ namespace Server
 {
     public static partial class Manager
     {
-        /// <summary>
-        /// Raised with each event that Publish sends to the station's interface.
-        /// </summary>
+        // Raised with each event for the station's interface.
         public static event Action<object> Event_published;
 
         public static void Publish(object published_event)
@@ -18,9 +16,8 @@ namespace Server
             Event_published?.Invoke(published_event);
         }
         /// <summary>
-        /// The value of a member of the enum enum_name nested in the container type, or in the
-        /// current Robot_api's type when no container is given, or in one of their base types.
-        /// -1 when there is no such enum or member.
+        /// The value of a member of an enum nested in the container type (by default Robot_api's)
+        /// or its base types; -1 when there is none.
         /// </summary>
         public static int Get_index_of_enum_value(string enum_name, string value, string container_type_name = null)
         {
@@ -41,9 +38,6 @@ namespace Server
         {
             return ((RobotAPI)Devices[(int)device_type]).Connection_type;
         }
-        /// <summary>
-        /// Sets or resets the connection thread's pause event after delay ms.
-        /// </summary>
         public static void Robot_enable_periodic_communication(bool enable, int delay)
         {
             Thread.Sleep(delay);
@@ -56,9 +50,6 @@ namespace Server
         {
             Robot_api.Robot_fake_button_press(button);
         }
-        /// <summary>
-        /// Stores one smart BIT result in SW_TESTING's BitResults table.
-        /// </summary>
         public static void Upload_bit_data_to_sql(int bit_test_id, List<string> output_values, long bit_errors, long bit_warnings)
         {
             Database_api.Database_initial_catalog = "SW_TESTING";

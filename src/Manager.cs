@@ -216,6 +216,7 @@ namespace Server
                             Database_api.Add_row("CommandResults", columns.ToArray(), values.ToArray(), false);
                         }
                     }
+                    save_result = true;
                 }
 
                 return save_result;

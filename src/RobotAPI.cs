@@ -8,9 +8,8 @@ using static Server.GlobalVariables;
 namespace Server
 {
     /// <summary>
-    /// The robot's API over its communication device. A frame is 0xAA, its length, 0x1E, the
-    /// message id, two zero bytes, the data and a checksum; the robot answers each request with a
-    /// frame of the same id. Numbers are 4-byte little-endian, indexes and types one byte.
+    /// Frames as Manager.Device_send_api_message builds them; the robot answers each with a frame
+    /// of the same id. Numbers are 4-byte little-endian, indexes and types one byte.
     /// </summary>
     public class RobotAPI
     {
@@ -49,10 +48,7 @@ namespace Server
         {
             Communication_device.Write(packet);
         }
-        /// <summary>
-        /// With wait_for_ack this waits up to max_waiting_time for the robot's reply and returns
-        /// whether it came.
-        /// </summary>
+        // With wait_for_ack: whether the reply came within max_waiting_time.
         bool Robot_send(ApiMessageId message_id, IEnumerable<byte> data, bool wait_for_ack = false, int max_waiting_time = SHORT_TIME_FOR_ROBOT_RESPONSE)
         {
             List<byte> packet = new List<byte> { 0xAA, 0x00, 0x1E, (byte)message_id, 0x00, 0x00 };
@@ -100,9 +96,6 @@ namespace Server
         {
             return Robot_start_bit(test_type, Manager.Get_index_of_enum_value("BitNormalType", test_name), param_to_change, wait_for_ack);
         }
-        /// <summary>
-        /// Each parameter to change goes out as its index and its value.
-        /// </summary>
         public bool Robot_start_bit(byte test_type, int test_id, Dictionary<int, string> param_to_change, bool wait_for_ack)
         {
             List<byte> data = new List<byte> { test_type };
@@ -123,9 +116,6 @@ namespace Server
             Robot_send(ApiMessageId.Automatic_operation, parameters);
         }
 
-        /// <summary>
-        /// Called by the communication device with each frame whose checksum is right.
-        /// </summary>
         public void Packet_received(byte[] packet)
         {
             int message_id = packet[3];
@@ -168,8 +158,8 @@ namespace Server
                     api_parameters[data[0]].parameter_string = Encoding.ASCII.GetString(data, 1, data.Length - 1);
                     break;
                 case ApiMessageId.Bit_result:
-                    // Test type, test id, errors, warnings, then the outputs as name=value;name=value.
-                    List<string[]> outputs = Encoding.ASCII.GetString(data, 13, data.Length - 13).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select((output) => output.Split('=')).ToList();
+                    // Test type, test id, errors, warnings, then name=value;name=value.
+                    var outputs = Encoding.ASCII.GetString(data, 13, data.Length - 13).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select((output) => output.Split('='));
                     Manager.Test_result_handler(BitConverter.ToInt32(data, 1), outputs.Select((output) => output[0]).ToList(), outputs.Select((output) => output[1]).ToList(),
                                                 BitConverter.ToInt32(data, 5), BitConverter.ToInt32(data, 9), data[0] == (byte)BitTestType.Smart);
                     break;

@@ -10,10 +10,6 @@ using static Server.GlobalVariables;
 
 namespace Server
 {
-    /// <summary>
-    /// Runs diagnostic tests: each command calls the Manager method it names, and its result
-    /// decides whether it passes.
-    /// </summary>
     public static class Testing
     {
         const int BIT_RESULT_WAIT_TIME = 10000;
@@ -23,11 +19,11 @@ namespace Server
 
         static TestType last_test;
         static bool waiting_for_user;
-        static List<string> bit_output_values = new List<string>();
+        static List<string> bit_output_values;
 
         /// <summary>
-        /// Runs the commands of the test from start_command (an index in Test_commands), or only
-        /// that one with single_test, off the caller's thread.
+        /// Runs the commands from index start_command (only that one with single_test), off the
+        /// caller's thread. A message to the operator holds the test until the answer comes.
         /// </summary>
         public static Task<TestState> Start_test(int test_id, int? start_command, bool single_test)
         {
@@ -50,7 +46,6 @@ namespace Server
                     if (Test_canceled)
                         break;
                     pass &= Run_command(command);
-                    // A message to the operator holds the test until the answer comes.
                     Wait_until(() => !waiting_for_user || Test_canceled, Timeout.Infinite);
                 }
                 if (Test_canceled)
@@ -59,8 +54,8 @@ namespace Server
             });
         }
         /// <summary>
-        /// A bool passes when true, a number when it is within the command's limits, and Bit_send
-        /// when the BIT result passes; the BIT outputs become the command's results.
+        /// Calls the command's Manager method with the device first where it takes one. A bool
+        /// passes when true, a number within the limits; Bit_send waits for the BIT result.
         /// </summary>
         static bool Run_command(TestCommand command)
         {
@@ -75,61 +70,50 @@ namespace Server
                                                             : arguments[i] is IConvertible ? Convert.ChangeType(arguments[i], parameter.ParameterType) : arguments[i]).ToArray();
 
                 bool is_bit = command.Method == "Bit_send";
+                bit_output_values = new List<string>();
                 if (is_bit)
-                {
-                    bit_output_values = new List<string>();
                     Wait_for_bit_result = true;
-                }
                 object result = method.Invoke(null, call_arguments);
                 command.Command_performed = true;
 
                 if (is_bit)
                 {
                     Wait_until(() => !Wait_for_bit_result || Test_canceled, BIT_RESULT_WAIT_TIME);
-                    command.Test_Results = bit_output_values.Select((value, i) => new TestResult { ID = i, Result_values = value }).ToList();
+                    command.Test_Results = bit_output_values.Select((output, i) => new TestResult { ID = i, Result_values = output }).ToList();
                     return Bit_test_pass;
                 }
                 if (result != null)
-                    command.Test_Results.Add(new TestResult { ID = 0, Result_values = result });
+                    command.Test_Results.Add(new TestResult { Result_values = result });
                 if (result is long value)
                     return (command.Min_limit == null || value >= command.Min_limit) && (command.Max_limit == null || value <= command.Max_limit);
                 return !(result is bool passed) || passed;
             }
             catch (Exception e)
             {
-                Manager.Catch_exception(e, "Testing.Run_command " + command.Method);
+                Manager.Catch_exception(e, "Run_command " + command.Method);
                 return false;
             }
         }
-        static bool Wait_until(Func<bool> condition, int timeout)
+        static void Wait_until(Func<bool> condition, int timeout)
         {
             Stopwatch watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (timeout != Timeout.Infinite && watch.ElapsedMilliseconds > timeout)
-                    return false;
+            while (!condition() && (timeout == Timeout.Infinite || watch.ElapsedMilliseconds < timeout))
                 Thread.Sleep(10);
-            }
-            return true;
         }
         public static TestType Get_test_result()
         {
             return last_test;
         }
 
-        /// <summary>
-        /// Publishes the message and completes when the operator answers or the test is canceled.
-        /// </summary>
         public static Task Send_test_message_event(string message, string image_path, DialogsUserButton ok_button_text, DialogsUserButton cancel_button_text)
         {
             waiting_for_user = true;
-            Manager.Publish(new TestMessageEvent(message, image_path, ok_button_text, cancel_button_text));
+            Manager.Publish(new TestMessageEvent { Message = message, Image_path = image_path, Ok_button = ok_button_text, Cancel_button = cancel_button_text });
             return Task.Run(() => Wait_until(() => !waiting_for_user || Test_canceled, Timeout.Infinite));
         }
         public static void User_response_ready(DialogsUserButton user_selected_button)
         {
-            if (user_selected_button == DialogsUserButton.Cancel)
-                Test_canceled = true;
+            Test_canceled |= user_selected_button == DialogsUserButton.Cancel;
             waiting_for_user = false;
         }
 
@@ -141,12 +125,9 @@ namespace Server
                     Bit_test_errors_bit.Add(i);
             Bit_test_pass = bit_errors == 0;
             bit_output_values = output_values;
-            Manager.Publish(new BitResultEvent(bit_test_id, bit_errors, bit_warnings, GlobalVariables.Bit_errors_messages, output_names, output_values));
+            Manager.Publish(new BitResultEvent { Bit_test_id = bit_test_id, Bit_errors = bit_errors, Error_messages = GlobalVariables.Bit_errors_messages, Output_values = output_values });
             Wait_for_bit_result = false;
         }
-        /// <summary>
-        /// The pass value that the robot reported, or no errors when it reported none.
-        /// </summary>
         public static void Diagnostic_bit_result_handler(long bit_errors, long bit_warnings, bool smart_test, bool? pass)
         {
             Bit_test_pass = pass ?? bit_errors == 0;

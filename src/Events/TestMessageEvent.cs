@@ -1,7 +1,7 @@
 namespace Server.Events
 {
     /// <summary>
-    /// A message for the operator during a test; the answer comes back through User_response_ready.
+    /// A message for the operator; the answer comes back through User_response_ready.
     /// </summary>
     public class TestMessageEvent
     {
@@ -9,13 +9,5 @@ namespace Server.Events
         public string Image_path;
         public DialogsUserButton Ok_button;
         public DialogsUserButton Cancel_button;
-
-        public TestMessageEvent(string message, string image_path, DialogsUserButton ok_button, DialogsUserButton cancel_button)
-        {
-            Message = message;
-            Image_path = image_path;
-            Ok_button = ok_button;
-            Cancel_button = cancel_button;
-        }
     }
 }
