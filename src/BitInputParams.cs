@@ -2,9 +2,6 @@ using System.Collections.Generic;
 
 namespace Server
 {
-    /// <summary>
-    /// One entry of Bit_input_params_table: the input parameters of a BIT test of a robot type.
-    /// </summary>
     public class BitInputParams
     {
         public int robot_type;

@@ -35,18 +35,9 @@ namespace Server
                 return command.LastInsertedId;
             }
         }
-        public bool Add_row(string table, string[] columns, string[] values, bool return_new_id)
+        public void Add_row(string table, string[] columns, string[] values, bool return_new_id)
         {
-            try
-            {
-                Insert(table, columns, values);
-                return true;
-            }
-            catch (Exception e)
-            {
-                Manager.Catch_exception(e, "Add_row");
-                return false;
-            }
+            Insert(table, columns, values);
         }
         /// <summary>
         /// ErrorCount, ErrorMessages (an insert failure) and each output, with return_new_id the

@@ -125,21 +125,13 @@ namespace Server
             switch ((ApiMessageId)message_id)
             {
                 case ApiMessageId.Configuration:
+                    int[] numbers = Enumerable.Range(0, 10).Select((i) => Read_number(data, i)).ToArray();
                     string[] serial_numbers = Encoding.ASCII.GetString(data, 40, data.Length - 40).Split('\0');
                     Robot_info = new RobotInfo
                     {
-                        Robot_type = (RobotType)Read_number(data, 0),
-                        Model_id = Read_number(data, 1),
-                        Brand_id = Read_number(data, 2),
-                        Robot_configuration = Read_number(data, 3),
-                        Software_release_id = Read_number(data, 4),
-                        Software_test_id = Read_number(data, 5),
-                        Monitor_release_id = Read_number(data, 6),
-                        Monitor_test_id = Read_number(data, 7),
-                        UI_software_id = Read_number(data, 8),
-                        BLE_software_id = Read_number(data, 9),
-                        Robot_serial_number = serial_numbers[0],
-                        Mainboard_serial_number = serial_numbers[1]
+                        Robot_type = (RobotType)numbers[0], Model_id = numbers[1], Brand_id = numbers[2], Robot_configuration = numbers[3],
+                        Software_release_id = numbers[4], Software_test_id = numbers[5], Monitor_release_id = numbers[6], Monitor_test_id = numbers[7],
+                        UI_software_id = numbers[8], BLE_software_id = numbers[9], Robot_serial_number = serial_numbers[0], Mainboard_serial_number = serial_numbers[1]
                     };
                     break;
                 case ApiMessageId.Telemetry:

@@ -1,4 +1,3 @@
--- The SW_TESTING database in its plainest form, and the user that Database.config names.
 CREATE DATABASE IF NOT EXISTS SW_TESTING;
 USE SW_TESTING;
 CREATE TABLE IF NOT EXISTS TestResults (

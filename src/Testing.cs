@@ -16,47 +16,44 @@ namespace Server
 
         public static bool Test_canceled;
         public static bool Bit_test_pass;
+        // The end state of the test last run.
+        public static TestState Test_state;
 
         static TestType last_test;
         static bool waiting_for_user;
         static List<string> bit_output_values;
 
-        /// <summary>
-        /// Runs the commands from index start_command (only that one with single_test), off the
-        /// caller's thread. A message to the operator holds the test until the answer comes.
-        /// </summary>
+        // Runs the commands from index start_command (only that one with single_test).
         public static Task<TestState> Start_test(int test_id, int? start_command, bool single_test)
         {
-            return Task.Run(() =>
-            {
-                Test_canceled = false;
-                last_test = Tests_type_table.Find((t) => t.Test_id == test_id);
-                if (last_test == null)
-                    return TestState.Test_not_found;
-
-                List<TestCommand> commands = last_test.Test_commands;
-                foreach (var command in commands)
-                {
-                    command.Command_performed = false;
-                    command.Test_Results = new List<TestResult>();
-                }
-                bool pass = true;
-                foreach (var command in commands.Skip(start_command ?? 0).Take(single_test ? 1 : commands.Count))
-                {
-                    if (Test_canceled)
-                        break;
-                    pass &= Run_command(command);
-                    Wait_until(() => !waiting_for_user || Test_canceled, Timeout.Infinite);
-                }
-                if (Test_canceled)
-                    return TestState.Canceled;
-                return pass ? TestState.Finish_Success : TestState.Finish_Fail;
-            });
+            return Task.Run(() => Test_state = Run_test(test_id, start_command, single_test));
         }
-        /// <summary>
-        /// Calls the command's Manager method with the device first where it takes one. A bool
-        /// passes when true, a number within the limits; Bit_send waits for the BIT result.
-        /// </summary>
+        static TestState Run_test(int test_id, int? start_command, bool single_test)
+        {
+            Test_canceled = false;
+            last_test = Tests_type_table.Find((t) => t.Test_id == test_id);
+            if (last_test == null)
+                return TestState.Test_not_found;
+
+            List<TestCommand> commands = last_test.Test_commands;
+            foreach (var command in commands)
+            {
+                command.Command_performed = false;
+                command.Test_Results = new List<TestResult>();
+            }
+            bool pass = true;
+            foreach (var command in commands.Skip(start_command ?? 0).Take(single_test ? 1 : commands.Count))
+            {
+                if (Test_canceled)
+                    break;
+                pass &= Run_command(command);
+                Wait_until(() => !waiting_for_user || Test_canceled, Timeout.Infinite);
+            }
+            if (Test_canceled)
+                return TestState.Canceled;
+            return pass ? TestState.Finish_Success : TestState.Finish_Fail;
+        }
+        // A bool passes when true, a number within the limits, Bit_send when the BIT result does.
         static bool Run_command(TestCommand command)
         {
             try

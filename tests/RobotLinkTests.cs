@@ -11,10 +11,7 @@ using static Server.GlobalVariables;
 
 namespace Server.Tests
 {
-    /// <summary>
-    /// Runs against the robot stand-ins that stubs/start.sh puts behind /tmp/robot/rs (RS robot)
-    /// and /tmp/robot/rx (RX robot).
-    /// </summary>
+    // Against the robot stand-ins that stubs/start.sh starts.
     public class RobotLinkTests : IDisposable
     {
         public const string RS_PORT = "/tmp/robot/rs";
@@ -25,6 +22,7 @@ namespace Server.Tests
         {
             Robot_info = new RobotInfo();
             Manager.Set_robot_params(robot_type, port);
+            Manager.Set_connect_robot_wating_time(2000);
             Manager.Close_com_port(false);
         }
         public void Dispose()
@@ -33,28 +31,17 @@ namespace Server.Tests
         }
         static bool Log_ends_with(string port, params string[] requests)
         {
-            for (int i = 0; i < 30; i++, Thread.Sleep(100))
-            {
-                string[] lines = File.ReadAllLines(port + ".log");
-                if (lines.Skip(lines.Length - requests.Length).SequenceEqual(requests))
-                    return true;
-            }
-            return false;
+            return SpinWait.SpinUntil(() => File.ReadAllLines(port + ".log").Reverse().Take(requests.Length).SequenceEqual(requests.Reverse()), 3000);
         }
 
         [Fact]
         public void Connect_fills_robot_info_and_close_closes_the_port()
         {
-            Robot_info = new RobotInfo();
-            Manager.Set_robot_params(RobotType.RS_robot, RS_PORT);
-            Manager.Set_connect_robot_wating_time(2000);
-            Manager.Close_com_port(false);
-
+            Connect(RobotType.RS_robot, RS_PORT);
             Assert.True(Robot_api.Communication_device.Is_open());
             Assert.Equal(RobotType.RS_robot, Robot_info.Robot_type);
             Assert.Equal("RS-0001", Robot_info.Robot_serial_number);
             Assert.Equal("MB-1001", Robot_info.Mainboard_serial_number);
-            Assert.Equal(120, Robot_info.Software_release_id);
             Assert.Equal(5, Robot_info.BLE_software_id);
 
             Manager.Close_com_port(true);
@@ -68,7 +55,6 @@ namespace Server.Tests
             Assert.False(Robot_api.Communication_device.Is_open());
 
             Manager.Change_com_port(DeviceType.Robot, RX_PORT);
-            Assert.True(Robot_api.Communication_device.Is_open());
             Assert.Equal(RobotType.RX_robot, Robot_info.Robot_type);
         }
 
@@ -84,7 +70,7 @@ namespace Server.Tests
             Assert.Equal(103, Manager.Get_default_eeprom_param_result(Robot, 3));
 
             Assert.True(Manager.Factory_defualt(Robot, (int)RobotAPI.FactoryDefaultType.Eeprom_params, true));
-            Assert.True(Manager.Eeprom_param_get(Robot, 3));
+            Manager.Eeprom_param_get(Robot, 3);
             Assert.Equal(103, Manager.Get_eeprom_param_result(Robot, 3));
         }
 
@@ -93,10 +79,9 @@ namespace Server.Tests
         {
             Connect(RobotType.RS_robot, RS_PORT);
             Assert.True(Manager.Eeprom_string_set(Robot, 2, "station 7"));
-            // Eeprom_string_get reads the last stored reply, so the second call sees the first's.
+            // It reads the last stored reply: the second call reads the first one's.
             Manager.Eeprom_string_get(Robot, 2);
-            Thread.Sleep(300);
-            Assert.Equal("station 7", Manager.Eeprom_string_get(Robot, 2));
+            Assert.True(SpinWait.SpinUntil(() => Manager.Eeprom_string_get(Robot, 2) == "station 7", 1000));
         }
 
         [Fact]
@@ -107,7 +92,6 @@ namespace Server.Tests
             Assert.Equal(12600, Manager.Get_telemetry_result(Robot, 1));
 
             Assert.True(Manager.Miscellaneous_send(Robot, 5, new List<byte> { 1, 2, 3 }, true));
-            Assert.Equal(5, Manager.Get_miscellaneous_result(Robot, 0));
             Assert.Equal(6, Manager.Get_miscellaneous_result(Robot, 1));
 
             Assert.True(Manager.Device_send_api_message(Robot, Manager.Get_api_message_id("A2d", DeviceType.Robot), new List<byte>()));

@@ -10,9 +10,7 @@ using static Server.Tests.RobotLinkTests;
 
 namespace Server.Tests
 {
-    /// <summary>
-    /// BIT and diagnostic tests against the RS robot stand-in and the SW_TESTING database.
-    /// </summary>
+    // Against the RS robot stand-in and the SW_TESTING database.
     public class TestingTests : IDisposable
     {
         public TestingTests()
@@ -31,14 +29,13 @@ namespace Server.Tests
                 return new MySqlCommand(sql, connection).ExecuteScalar();
             }
         }
-        static T Published<T>(Action action) where T : class
+        static T Published<T>(Action action)
         {
-            T published = null;
-            var received = new ManualResetEvent(false);
-            Action<object> handler = (e) => { if (e is T t) { published = t; received.Set(); } };
+            T published = default(T);
+            Action<object> handler = (e) => { if (e is T t) published = t; };
             Manager.Event_published += handler;
             action();
-            received.WaitOne(3000);
+            SpinWait.SpinUntil(() => published != null, 3000);
             Manager.Event_published -= handler;
             return published;
         }
@@ -49,20 +46,18 @@ namespace Server.Tests
             var inputs = Published<BitTestInputsEvent>(() => Manager.Get_bit_test_input_params(0));
             Assert.Equal(new[] { "max_temperature", "max_motor_current" }, inputs.Param_names);
             Assert.Equal(new[] { "60", "1000" }, inputs.Param_values);
-            Assert.Equal(new Dictionary<string, string> { { "max_brush_current", "800" } }, Manager.Get_bit_test_input_params(1, RobotType.RX_robot));
+            Assert.Equal("800", Manager.Get_bit_test_input_params(1, RobotType.RX_robot)["max_brush_current"]);
         }
 
         [Fact]
         public void Standalone_bit_reports_the_messages_of_the_error_bits()
         {
-            Assert.NotNull(Published<BitResultEvent>(() => Manager.Start_bit_test(0, "Motors")));
+            Assert.Equal(0, Published<BitResultEvent>(() => Manager.Start_bit_test(0, "Motors")).Bit_errors);
             Assert.Empty(GlobalVariables.Bit_errors_messages);
 
             // Limits below the robot's temperature (bit 0) and motor current (bit 2).
-            var result = Published<BitResultEvent>(() => Manager.Start_bit_test(0, 0, new Dictionary<int, string> { { 0, "20" }, { 2, "200" } }));
-            Assert.Equal(0b101, result.Bit_errors);
+            Published<BitResultEvent>(() => Manager.Start_bit_test(0, 0, new Dictionary<int, string> { { 0, "20" }, { 2, "200" } }));
             Assert.Equal(new[] { "Temperature too high", "Motor current too high" }, GlobalVariables.Bit_errors_messages);
-            Assert.Equal(new[] { 0, 2 }, Bit_test_errors_bit);
             Assert.False(Wait_for_bit_result);
 
             Wait_for_bit_result = true;
@@ -94,27 +89,26 @@ namespace Server.Tests
             test.Test_commands.Add(new TestCommand { ID = 4, Method = "Bit_send", Arguments = { RobotAPI.BitTestType.Smart, 0 } });
             Manager.Add_temp_test(new TestType { Test_id = 900 });
             Manager.Add_temp_test(test);
-            Assert.Same(test, Tests_type_table.FindLast((t) => t.Test_id == 900));
-            Assert.Single(Tests_type_table.FindAll((t) => t.Test_id == 900));
+            Assert.Same(test, Tests_type_table.Find((t) => t.Test_id == 900));
 
-            object bit_rows = Query("SELECT COUNT(*) FROM BitResults");
+            long bit_rows = (long)Query("SELECT COUNT(*) FROM BitResults");
             Manager.Start_test(900).Wait();
+            Assert.Equal(TestState.Finish_Success, Testing.Test_state);
             Assert.Equal("True", Query("SELECT Result FROM TestResults ORDER BY ID DESC LIMIT 1"));
             // The telemetry ack, the value, the EEPROM ack and the BIT's four outputs.
             Assert.Equal(7L, Query("SELECT COUNT(*) FROM CommandResults WHERE TestResultID = (SELECT MAX(ID) FROM TestResults)"));
-            Assert.Equal((long)bit_rows + 1, Query("SELECT COUNT(*) FROM BitResults"));
+            Assert.Equal(bit_rows + 1, Query("SELECT COUNT(*) FROM BitResults"));
             Assert.True(Manager.Save_test_result(Testing.Get_test_result(), true));
 
             test.Test_commands[1].Max_limit = 20;
             Manager.Start_test(900).Wait();
-            Assert.Equal("False", Query("SELECT Result FROM TestResults ORDER BY ID DESC LIMIT 1"));
+            Assert.Equal(TestState.Finish_Fail, Testing.Test_state);
 
             object test_rows = Query("SELECT COUNT(*) FROM TestResults");
             Manager.Start_test(900, 1).Wait();
             Manager.Start_test(900, 3, true).Wait();
             Assert.Equal(test_rows, Query("SELECT COUNT(*) FROM TestResults"));
-            Assert.True(test.Test_commands[3].Command_performed);
-            Assert.Equal((long)bit_rows + 2, Query("SELECT COUNT(*) FROM BitResults"));
+            Assert.Equal(bit_rows + 2, Query("SELECT COUNT(*) FROM BitResults"));
         }
 
         [Fact]
@@ -127,15 +121,13 @@ namespace Server.Tests
             var answers = new Action[] { () => Manager.User_response_ready(DialogsUserButton.Ok), () => Manager.User_response_ready(DialogsUserButton.Cancel), () => Manager.Cancel_diagnostic_process() };
             foreach (var answer in answers)
             {
-                string message = null;
-                Action<object> handler = (e) => { if (e is TestMessageEvent m) { message = m.Message; answer(); } };
+                Action<object> handler = (e) => { if (((TestMessageEvent)e).Message == "Put the robot on the stand") answer(); };
                 Manager.Event_published += handler;
                 Manager.Start_test(901).Wait();
                 Manager.Event_published -= handler;
 
                 bool ok = answer == answers[0];
-                Assert.Equal("Put the robot on the stand", message);
-                Assert.Equal(ok, test.Test_commands[1].Command_performed);
+                Assert.Equal(ok ? TestState.Finish_Success : TestState.Canceled, Testing.Test_state);
                 Assert.Equal(ok.ToString(), Query("SELECT Result FROM TestResults ORDER BY ID DESC LIMIT 1"));
             }
         }

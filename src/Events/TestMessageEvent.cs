@@ -1,8 +1,5 @@
 namespace Server.Events
 {
-    /// <summary>
-    /// A message for the operator; the answer comes back through User_response_ready.
-    /// </summary>
     public class TestMessageEvent
     {
         public string Message;

@@ -12,7 +12,7 @@ path, robot_type, robot_serial, mainboard_serial = sys.argv[1], int(sys.argv[2])
 defaults = [100 + i for i in range(16)]
 params = list(defaults)
 strings = {}
-# temperature, battery voltage (mV), motor current (mA), tool current (mA); the BIT limits of each
+# temperature, battery (mV), motor and tool current (mA); BIT limits: a reading above one is an error
 readings = [25, 12600, 300, 750]
 bit_limits = [60, 16800, 1000, 1000]
 
@@ -27,7 +27,6 @@ def frame(message_id, data=b""):
 
 
 def bit_result(test_type, data):
-    """A reading above its limit sets its error bit, one within a tenth below it its warning bit."""
     limits = list(bit_limits)
     for i in range(5, len(data) - 4, 5):
         limits[data[i]] = struct.unpack_from("<i", data, i + 1)[0]
