@@ -15,9 +15,11 @@ namespace Server
     {
         public string Database_initial_catalog;
 
+        static readonly string settings = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database.config")).Trim();
+
         MySqlConnection Connect()
         {
-            MySqlConnectionStringBuilder connection_string = new MySqlConnectionStringBuilder(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database.config")).Trim());
+            MySqlConnectionStringBuilder connection_string = new MySqlConnectionStringBuilder(settings);
             connection_string.Database = Database_initial_catalog;
             MySqlConnection connection = new MySqlConnection(connection_string.ConnectionString);
             connection.Open();
