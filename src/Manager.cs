@@ -100,7 +100,7 @@ namespace Server
         {
             Is_bit_test = false;
 
-            if (start_command == null)
+            if (start_command == null && !single_test)
                 Save_bit_result = true;
             else
                 Save_bit_result = false;
@@ -218,6 +218,8 @@ namespace Server
                     }
                     save_result = true;
                 }
+                else
+                    Catch_exception(new Exception(error_msgs), "Save_test_result");
 
                 return save_result;
             }
@@ -257,13 +259,13 @@ namespace Server
         }
         public static bool Eeprom_param_get(TestDeviceType device, int param_index, bool wait_for_ack = false, int max_waiting_time = SHORT_TIME_FOR_ROBOT_RESPONSE)
         {
-            ((RobotAPI)Devices[(int)device.Device_type]).Robot_get_eeprom_param(param_index);
-
             // The requested index is recorded so the response handler can match the reply to this
             // request.
             RobotAPI.Requested_eeprom_param_index = param_index;
 
             Robot_api.Eeprom_params_received.Reset();
+
+            ((RobotAPI)Devices[(int)device.Device_type]).Robot_get_eeprom_param(param_index);
             // This returns false when no reply arrives within max_waiting_time milliseconds. The
             // value is then read with Get_eeprom_param_result.
             return Robot_api.Eeprom_params_received.WaitOne(max_waiting_time);
