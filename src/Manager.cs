@@ -288,8 +288,7 @@ namespace Server
         }
         public static bool Factory_defualt(TestDeviceType device, int factory_default, bool wait_for_ack = false, int max_waiting_time = SHORT_TIME_FOR_ROBOT_RESPONSE)
         {
-            RobotAPI.FactoryDefaultType id = (RobotAPI.FactoryDefaultType)factory_default;
-            return Robot_api.Factory_default_performe(id, wait_for_ack, max_waiting_time);
+            return Robot_api.Factory_default_performe((RobotAPI.FactoryDefaultType)factory_default, wait_for_ack, max_waiting_time);
 
         }
         /// <summary>
